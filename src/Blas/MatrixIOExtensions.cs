@@ -1014,15 +1014,15 @@ namespace Salsa.Core.Blas
 
         /// <summary>
         /// Raw binary has no line breaks, so rows outside the range are still read and thrown away,
-        /// one element at a time, to keep the reader on row boundaries. The loop walks
-        /// target.RowCount rows of the stream, and each row takes ColumnCount values.
+        /// one element at a time, to keep the reader on row boundaries. The loop walks the
+        /// stream up to rowRange.EndIndex, and each row takes ColumnCount values.
         /// </summary>
         public static void ReadRowRange(this Matrix<double> target, Range rowRange,BinaryReader reader)
         {
             // newRowIndex counts only the kept rows, while currentRowIndex counts every row read
             // from the stream.
             int newRowIndex = 0;
-            for (int currentRowIndex = 0; currentRowIndex < target.RowCount; currentRowIndex++)
+            for (int currentRowIndex = 0; currentRowIndex < rowRange.EndIndex; currentRowIndex++)
             {
                 if (rowRange.Contains(currentRowIndex))
                 {
@@ -1046,7 +1046,7 @@ namespace Salsa.Core.Blas
         public static void ReadRowRange(this Matrix<float> target, Range rowRange,BinaryReader reader)
         {
             int newRowIndex = 0;
-            for (int currentRowIndex = 0; currentRowIndex < target.RowCount; currentRowIndex++)
+            for (int currentRowIndex = 0; currentRowIndex < rowRange.EndIndex; currentRowIndex++)
             {
                 if (rowRange.Contains(currentRowIndex))
                 {
@@ -1065,7 +1065,7 @@ namespace Salsa.Core.Blas
         public static void ReadRowRange(this Matrix<uint> target, Range rowRange,BinaryReader reader)
         {
             int newRowIndex = 0;
-            for (int currentRowIndex = 0; currentRowIndex < target.RowCount; currentRowIndex++)
+            for (int currentRowIndex = 0; currentRowIndex < rowRange.EndIndex; currentRowIndex++)
             {
                 if (rowRange.Contains(currentRowIndex))
                 {
@@ -1084,7 +1084,7 @@ namespace Salsa.Core.Blas
         public static void ReadRowRange(this Matrix<int> target, Range rowRange,BinaryReader reader)
         {
             int newRowIndex = 0;
-            for (int currentRowIndex = 0; currentRowIndex < target.RowCount; currentRowIndex++)
+            for (int currentRowIndex = 0; currentRowIndex < rowRange.EndIndex; currentRowIndex++)
             {
                 if (rowRange.Contains(currentRowIndex))
                 {
@@ -1103,7 +1103,7 @@ namespace Salsa.Core.Blas
         public static void ReadRowRange(this Matrix<ushort> target, Range rowRange,BinaryReader reader)
         {
             int newRowIndex = 0;
-            for (int currentRowIndex = 0; currentRowIndex < target.RowCount; currentRowIndex++)
+            for (int currentRowIndex = 0; currentRowIndex < rowRange.EndIndex; currentRowIndex++)
             {
                 if (rowRange.Contains(currentRowIndex))
                 {
@@ -1122,7 +1122,7 @@ namespace Salsa.Core.Blas
         public static void ReadRowRange(this Matrix<short> target, Range rowRange,BinaryReader reader)
         {
             int newRowIndex = 0;
-            for (int currentRowIndex = 0; currentRowIndex < target.RowCount; currentRowIndex++)
+            for (int currentRowIndex = 0; currentRowIndex < rowRange.EndIndex; currentRowIndex++)
             {
                 if (rowRange.Contains(currentRowIndex))
                 {
