@@ -4,28 +4,25 @@ using System;
 namespace Microsoft.Ccr.Core
 {
     /// <summary>
-    /// Queues work items for the threads of one dispatcher.
+    /// Queues work items for the threads of one dispatcher. The name is not used.
     /// </summary>
     public class DispatcherQueue : IDisposable
     {
-        private string _name;
         private Dispatcher _dispatcher;
 
         public DispatcherQueue(string name, Dispatcher dispatcher)
         {
-            _name = name;
             _dispatcher = dispatcher;
         }
 
         internal void Enqueue(Action workItem)
         {
-            if (_dispatcher == null)
-            {
-                throw new ObjectDisposedException(_name);
-            }
             _dispatcher.Enqueue(workItem);
         }
 
+        /// <summary>
+        /// Lets go of the dispatcher; the queue takes no more work.
+        /// </summary>
         public void Dispose()
         {
             _dispatcher = null;

@@ -6,17 +6,30 @@ namespace Microsoft.Ccr.Core
     /// </summary>
     public class Receiver<T>
     {
+        private bool _persist;
+        private Port<T> _port;
+        private Handler<T> _handler;
+
         internal Receiver(bool persist, Port<T> port, Handler<T> handler)
         {
-            Persist = persist;
-            Port = port;
-            Handler = handler;
+            _persist = persist;
+            _port = port;
+            _handler = handler;
         }
 
-        internal bool Persist { get; private set; }
+        internal bool Persist
+        {
+            get { return _persist; }
+        }
 
-        internal Port<T> Port { get; private set; }
+        internal Port<T> Port
+        {
+            get { return _port; }
+        }
 
-        internal Handler<T> Handler { get; private set; }
+        internal Handler<T> Handler
+        {
+            get { return _handler; }
+        }
     }
 }
