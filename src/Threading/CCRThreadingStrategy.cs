@@ -4,8 +4,6 @@ using System.Threading;
 
 using Microsoft.Ccr.Core;
 
-using C = System.Console;
-
 namespace Salsa.Core.Threading
 {
     /// <summary>
@@ -84,7 +82,7 @@ namespace Salsa.Core.Threading
                 {
                     // Errors are written to the console and swallowed. The caller returns normally
                     // even when some indices failed.
-                    C.WriteLine(error.ToString());
+                    Console.WriteLine(error.ToString());
                 }
                 finally
                 {
@@ -142,7 +140,7 @@ namespace Salsa.Core.Threading
                 }
                 catch (Exception error)
                 {
-                    C.WriteLine(error.ToString());
+                    Console.WriteLine(error.ToString());
                     // The error is printed and rethrown, but the finally below still signals, so
                     // Wait returns.
                     throw error;
@@ -208,7 +206,7 @@ namespace Salsa.Core.Threading
                 }
                 catch (Exception error)
                 {
-                    C.WriteLine(error.ToString());
+                    Console.WriteLine(error.ToString());
                 }
                 finally
                 {
@@ -261,7 +259,7 @@ namespace Salsa.Core.Threading
                 }
                 catch (Exception error)
                 {
-                    C.WriteLine(error.ToString());
+                    Console.WriteLine(error.ToString());
                 }
                 finally
                 {
@@ -314,7 +312,7 @@ namespace Salsa.Core.Threading
                 }
                 catch (Exception error)
                 {
-                    C.WriteLine(error.ToString());
+                    Console.WriteLine(error.ToString());
                 }
                 finally
                 {
